@@ -114,4 +114,4 @@ const server = http.createServer((req, res) => {
   });
 });
 
-server.listen(PORT, '127.0.0.1', () => console.log('listening on http://127.0.0.1:' + PORT + '/'));
+server.listen(PORT, '127.0.0.1', () => console.log('listening on http://127.0.0.1:' + server.address().port + '/'));

@@ -70,17 +70,23 @@ namespace ZendeNex
                         new DropFileManager().ReadLocalFilesAw(aw, dr.files, delegate(LocalFile localFile, string dataUrl) {
                             awp.Done(dataUrl);
                         });
-                    }).Commit();
+                    }).Commit(awp);
                 else
                     new Await().AddAw(ImageMagic.GetDataUrlAw, dr.url, "image/jpeg").AddDx(delegate(Await aw) {
                         awp.Done(aw.Result);
-                    }).Commit();
+                    }).Commit(awp);
             }, 51);
         }
 
         [AlternateSignature]
         extern static public void UploadDataImgAw(Await awp, string toUrl);
         public static void UploadDataImgAw(Await awp, string toUrl, string dataUrl) {
+            // Without a data URL the one that the chain brings is stored.
+            dataUrl = dataUrl ?? (string)awp.Result;
+            int ix = toUrl.LastIndexOf("/");
+            new Await().AddAw(Files.StoreDataAw, toUrl.Substr(0, ix), toUrl.Substr(ix + 1), dataUrl.Split(",")[1], true)
+            .HandleDx("Ajax Load Error", Await.RethrowAw)
+            .Commit(awp);
         }
     }
     public abstract class RawDataImage

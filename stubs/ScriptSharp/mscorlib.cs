@@ -84,6 +84,7 @@ namespace System {
         public extern string Substr(int start, int length);
         public extern string[] Split(string separator);
         public extern int IndexOf(string s);
+        public extern int LastIndexOf(string s);
         public extern bool StartsWith(string s);
         public extern string Trim();
         [ScriptName("replaceAll")] public extern string Replace(string oldText, string newText);
