@@ -101,6 +101,7 @@ const server = http.createServer((req, res) => {
   let p;
   try { p = decodeURIComponent(req.url.split('?')[0].split('#')[0]) || '/'; } catch (e) { return send(res, 400, 'Bad path'); }
   if (p.includes('..') || p.includes('\0')) return send(res, 400, 'Bad path');
+  if (p === '/favicon.ico') return send(res, 204, '');
   if (req.method === 'GET' || req.method === 'HEAD') return serveFile(res, p, req.method === 'HEAD');
   if (req.method !== 'POST' || !posts[p]) return send(res, 404, 'Not found');
   const chunks = [];

@@ -23,7 +23,7 @@ async function startSite() {
       const context = await browser.newContext({ baseURL: url });
       const page = await context.newPage();
       page.on('dialog', d => d.accept(name));
-      page.on('console', m => { if (m.type() === 'error') errors.push(m.text()); });
+      page.on('console', m => { if (m.type() === 'error') errors.push(m.text() + ' ' + m.location().url); });
       page.on('pageerror', e => errors.push(String(e)));
       return page;
     },

@@ -186,12 +186,12 @@ div.GridShareBtn input[type=checkbox] {
 
             jQueryObject el = jQuery.FromElement(e.Target).Closest("td");
             jQueryObject img = (jQueryObject)el.GetDataValue("img");
-            _poppedGrid = jQuery.FromHtml("<div style='visibility:hidden' class='PoppedGrid'/>").AppendTo(Document.Body);
+            jQueryObject popped = _poppedGrid = jQuery.FromHtml("<div style='visibility:hidden' class='PoppedGrid'/>").AppendTo(Document.Body);
             img.RemoveClass("GridImg")
                 .AddClass("GridPopImg")
-                .AppendTo(_poppedGrid)
-                .Bind("load", delegate(jQueryEvent a) { UpGridPos(_poppedGrid, el); });
-            Snsb.Defer(delegate { UpGridPos(_poppedGrid, el); });
+                .AppendTo(popped)
+                .Bind("load", delegate(jQueryEvent a) { UpGridPos(popped, el); });
+            Snsb.Defer(delegate { UpGridPos(popped, el); });
         }
         private static void UpGridPos(jQueryObject my, jQueryObject of)
         {

@@ -1,28 +1,19 @@
-// Stand-in for the deviantART muro jQuery plugin: $.fn.damuro gives a plain canvas to draw black lines on, with query('image'), done, fail, remove.
+// Stand-in for the deviantART muro jQuery plugin: $.fn.damuro gives a plain canvas to draw black lines on,
+// on the background colour or image given, with query('image'), done, fail (a background that fails to load) and remove.
 (function ($) {
   function Muro(el, options) {
     var self = this, $el = $(el), bg = String(options.background || 'rgba(255, 255, 255, 1.0)');
     var w = Math.max($el.width() || 0, 300), h = Math.max($el.height() || 0, 200);
-    var canvas = document.createElement('canvas');
-    canvas.width = w;
-    canvas.height = h;
-    canvas.className = 'MuroCanvas';
-    canvas.style.display = 'block';
-    canvas.style.cursor = 'crosshair';
-    $el.append(canvas);
+    var canvas = this.canvas = $("<canvas class='MuroCanvas' style='display:block;cursor:crosshair'/>").attr({ width: w, height: h }).appendTo($el)[0];
     var ctx = canvas.getContext('2d');
-    this.canvas = canvas;
-    this.doneFns = [];
     this.failFns = [];
-    this.state = null;
     if (/^(rgb|#)/i.test(bg)) {
       ctx.fillStyle = bg;
       ctx.fillRect(0, 0, w, h);
-      setTimeout(function () { self.settle('done'); }, 0);
     } else {
       var img = new Image();
-      img.onload = function () { ctx.drawImage(img, 0, 0, w, h); self.settle('done'); };
-      img.onerror = function () { self.settle('fail', 'background image failed to load: ' + bg); };
+      img.onload = function () { ctx.drawImage(img, 0, 0, w, h); };
+      img.onerror = function () { $.each(self.failFns, function (i, fn) { fn.call(el, { error: 'no background ' + bg }); }); };
       img.src = bg;
     }
     var drawing = false;
@@ -35,7 +26,6 @@
       drawing = true;
       ctx.strokeStyle = '#000';
       ctx.lineWidth = 2;
-      ctx.lineCap = 'round';
       ctx.beginPath();
       ctx.moveTo(p.x, p.y);
       e.preventDefault();
@@ -47,35 +37,17 @@
     });
     $(document).on('mouseup', function () { drawing = false; });
   }
-  Muro.prototype.settle = function (state, why) {
-    this.state = state;
-    this.why = why;
-    var fns = state === 'done' ? this.doneFns : this.failFns;
-    while (fns.length) fns.shift().call(this, why);
-  };
-  Muro.prototype.done = function (fn) {
-    if (this.state === 'done') fn.call(this); else if (!this.state) this.doneFns.push(fn);
-    return this;
-  };
-  Muro.prototype.fail = function (fn) {
-    if (this.state === 'fail') fn.call(this, this.why); else if (!this.state) this.failFns.push(fn);
-    return this;
-  };
+  // The editor's own Done button is not stood in for, so done callbacks are kept and never called.
+  Muro.prototype.done = function (fn) { return this; };
+  Muro.prototype.fail = function (fn) { this.failFns.push(fn); return this; };
   Muro.prototype.open = function () { return this; };
   Muro.prototype.query = function (name, opts, cb) {
-    if (name === 'image' && cb) cb({ image: this.canvas.toDataURL('image/png') });
+    if (name === 'image') cb({ image: this.canvas.toDataURL('image/png') });
     return this;
   };
-  Muro.prototype.remove = function () {
-    $(this.canvas).remove();
-    return this;
-  };
+  Muro.prototype.remove = function () { $(this.canvas).remove(); return this; };
   $.fn.damuro = function (options) {
     if (options === undefined) return this.data('damuro');
-    return this.each(function () {
-      var old = $(this).data('damuro');
-      if (old) old.remove();
-      $(this).data('damuro', new Muro(this, options));
-    });
+    return this.each(function () { $(this).data('damuro', new Muro(this, options)); });
   };
 })(jQuery);
