@@ -1,18 +1,10 @@
 // The rules the jobs rest on: Await's chains, the grid image URL, SaveAw.
 const test = require('node:test');
 const assert = require('node:assert');
-const { startSite } = require('./site');
-
-let site, page;
-test.before(async () => {
-  site = await startSite();
-  page = await site.user('Rita');
-  await page.goto('/my-grids.html');
-});
-test.after(() => site.stop());
+const t = require('./site').sitePage('/my-grids.html', 'Rita');
 
 test('Await: steps in order passing results, RequireResultAw aborts, a thrown name reaches its handler and RethrowAw passes it up', async () => {
-  const log = await page.evaluate(() => new Promise(done => {
+  const log = await t.page.evaluate(() => new Promise(done => {
     const A = PnxCommon.Await, log = [];
     new A().addDl(aw => aw.done(false)).addAw(A.requireResultAw, true).addFn(() => log.push('not after abort')).commit();
     new A()
@@ -36,13 +28,13 @@ test('Await: steps in order passing results, RequireResultAw aborts, a thrown na
 });
 
 test('MakeGdUrl busts the cache within an hour of a change, not after', async () => {
-  const urls = await page.evaluate(() => [Date.now(), Date.now() - 3600001].map(t => Grid.MyGrids.makeGdUrl({ fileName: 'a.png', utc_modified: t })));
+  const urls = await t.page.evaluate(() => [Date.now(), Date.now() - 3600001].map(t => Grid.MyGrids.makeGdUrl({ fileName: 'a.png', utc_modified: t })));
   assert.match(urls[0], /^\/db\/grid\/images\/a\.png\?/);
   assert.strictEqual(urls[1], '/db/grid/images/a.png');
 });
 
 test('SaveAw keeps a stored GridData, renamed, with its share flag', async () => {
-  const list = await page.evaluate(() => new Promise(done => {
+  const list = await t.page.evaluate(() => new Promise(done => {
     const A = PnxCommon.Await, gd = { name: 'Old', fileName: 'r.png', shared: true, ownerId: PnxCommon.Snsb.masterId };
     new A()
       .addAw(PnxCommon.PnxThings.storeThingAw, 'r.png', gd.ownerId, 'GridData', true, gd)

@@ -30,4 +30,15 @@ async function startSite() {
     async stop() { await browser.close(); server.kill(); }
   };
 }
-module.exports = { startSite };
+// Starts the site before the file's tests and opens one user's page at path; stops it after them.
+function sitePage(path, name) {
+  const t = {};
+  require('node:test').before(async () => {
+    t.site = await startSite();
+    t.page = await t.site.user(name);
+    await t.page.goto(path);
+  });
+  require('node:test').after(() => t.site.stop());
+  return t;
+}
+module.exports = { startSite, sitePage };

@@ -1,19 +1,11 @@
 // ZendeNex in Chromium, on its example page: drops, data URLs, resizing, uploads.
 const test = require('node:test');
 const assert = require('node:assert');
-const { startSite } = require('./site');
-
-let site, page;
-test.before(async () => {
-  site = await startSite();
-  page = await site.user('Zoe');
-  await page.goto('/zendenex.html');
-});
-test.after(() => site.stop());
+const t = require('./site').sitePage('/zendenex.html', 'Zoe');
 
 // Drops on #Drop a PNG file of the size given and/or the data given, and waits for the page's answer.
 async function drop(what) {
-  await page.evaluate(async what => {
+  await t.page.evaluate(async what => {
     jQuery('#Stored').removeAttr('src');
     const dt = new DataTransfer();
     if (what.png) {
@@ -25,8 +17,8 @@ async function drop(what) {
     for (const type in what.data) dt.setData(type, what.data[type]);
     document.querySelector('#Drop').dispatchEvent(new DragEvent('drop', { dataTransfer: dt, bubbles: true, cancelable: true }));
   }, what);
-  await page.waitForFunction(() => document.querySelector('#Stored').naturalWidth > 0 || jQuery('#Error').text());
-  return page.evaluate(() => ({ url: jQuery('#Url').text(), selectTo: jQuery('#SelectTo').text(), error: jQuery('#Error').text(),
+  await t.page.waitForFunction(() => document.querySelector('#Stored').naturalWidth > 0 || jQuery('#Error').text());
+  return t.page.evaluate(() => ({ url: jQuery('#Url').text(), selectTo: jQuery('#SelectTo').text(), error: jQuery('#Error').text(),
     src: jQuery('#Stored').attr('src'), size: [document.querySelector('#Stored').naturalWidth, document.querySelector('#Stored').naturalHeight] }));
 }
 
@@ -34,7 +26,7 @@ let stored;
 test('a dropped PNG file is read, fitted to 800 x 800 and stored', async () => {
   const r = await drop({ png: [1600, 600] });
   assert.deepStrictEqual([r.size, r.selectTo, r.error], [[800, 300], '#Drop', '']);
-  stored = site.url + r.src.slice(1);
+  stored = t.site.url + r.src.slice(1);
 });
 
 test('a dropped image URL is fetched through file.getimg.php, fitted and stored', async () => {
@@ -50,9 +42,9 @@ test('the URL chosen from a drop: an imgurl pair, the http:// prefix; one the se
 });
 
 test('GetDataUrlAw: a data URL passes through; a reply without a real image is an Ajax Load Error', async () => {
-  await page.route('**/file.getimg.php', route => route.fulfill({ contentType: 'application/json',
+  await t.page.route('**/file.getimg.php', route => route.fulfill({ contentType: 'application/json',
     body: JSON.stringify({ result: true, image: 'data:image/png;base64,AAAA', size: 12 }) }));
-  const r = await page.evaluate(() => new Promise(done => {
+  const r = await t.page.evaluate(() => new Promise(done => {
     const log = [];
     new PnxCommon.Await()
       .addAw(ZendeNex.ImageMagic.getDataUrlAw, 'data:image/png;base64,QQ==')
@@ -62,12 +54,12 @@ test('GetDataUrlAw: a data URL passes through; a reply without a real image is a
       .handleDx('Ajax Load Error', () => done(log.concat('Ajax Load Error')))
       .commit();
   }));
-  await page.unroute('**/file.getimg.php');
+  await t.page.unroute('**/file.getimg.php');
   assert.deepStrictEqual(r, ['data:image/png;base64,QQ==', 'Ajax Load Error']);
 });
 
 test('TrimImageAw keeps the aspect ratio, checks only the longer side, falls back to 856 x 2048 on zero', async () => {
-  const sizes = await page.evaluate(async () => {
+  const sizes = await t.page.evaluate(async () => {
     async function trim(w, h, maxWidth, maxHeight, type) {
       const c = document.createElement('canvas');
       [c.width, c.height] = [w, h];
@@ -90,13 +82,13 @@ test('TrimImageAw keeps the aspect ratio, checks only the longer side, falls bac
 
 test('ImageMagic.UploadDataImgAw stores at toUrl; a refusal reaches the caller as Ajax Load Error', async () => {
   const png = 'data:image/png;base64,' + require('node:fs').readFileSync(__dirname + '/../site/img/quill16.png').toString('base64');
-  const upload = () => page.evaluate(png => new Promise(done => new PnxCommon.Await()
+  const upload = () => t.page.evaluate(png => new Promise(done => new PnxCommon.Await()
     .addAw(ZendeNex.ImageMagic.uploadDataImgAw, 'db/zende/q.png', png)
     .addFn(() => done('stored'))
     .handleDx('Ajax Load Error', () => done('Ajax Load Error'))
     .commit()), png);
   assert.strictEqual(await upload(), 'stored');
-  assert.strictEqual((await page.request.get('/db/zende/q.png')).status(), 200);
-  await page.route('**/db/files.store', route => route.fulfill({ status: 413, body: 'too large' }));
+  assert.strictEqual((await t.page.request.get('/db/zende/q.png')).status(), 200);
+  await t.page.route('**/db/files.store', route => route.fulfill({ status: 413, body: 'too large' }));
   assert.strictEqual(await upload(), 'Ajax Load Error');
 });
