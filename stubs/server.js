@@ -39,13 +39,13 @@ function fileFor(p) {
   return null;
 }
 
-function serveFile(res, p, head) {
+function serveFile(res, p) {
   const file = fileFor(p);
   fs.stat(file || '', (err, st) => {
     if (!file || err || !st.isFile()) return send(res, 404, 'Not found');
     res.writeHead(200, { 'Content-Type': TYPES[path.extname(file).toLowerCase()] || 'application/octet-stream',
       'Content-Length': st.size, 'Cache-Control': 'no-store' });
-    if (head) res.end(); else fs.createReadStream(file).pipe(res);
+    fs.createReadStream(file).pipe(res);
   });
 }
 
@@ -102,7 +102,7 @@ const server = http.createServer((req, res) => {
   try { p = decodeURIComponent(req.url.split('?')[0].split('#')[0]) || '/'; } catch (e) { return send(res, 400, 'Bad path'); }
   if (p.includes('..') || p.includes('\0')) return send(res, 400, 'Bad path');
   if (p === '/favicon.ico') return send(res, 204, '');
-  if (req.method === 'GET' || req.method === 'HEAD') return serveFile(res, p, req.method === 'HEAD');
+  if (req.method === 'GET') return serveFile(res, p);
   if (req.method !== 'POST' || !posts[p]) return send(res, 404, 'Not found');
   const chunks = [];
   let size = 0;

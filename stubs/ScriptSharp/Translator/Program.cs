@@ -93,7 +93,7 @@ class Emitter
                 EmitType(decl, t, name, baseType, statics, cctors);
             }
         }
-        var head = string.Concat(namespaces.Select(ns => (ns.Contains('.') ? ns : "window." + ns) + " = " + (ns.Contains('.') ? ns : "window." + ns) + " || {};\n"));
+        var head = string.Concat(namespaces.Select(ns => ns.Contains('.') ? ns : "window." + ns).Select(ns => ns + " = " + ns + " || {};\n"));
         return head + _sb + links + statics + cctors;
     }
 
@@ -287,7 +287,6 @@ class Emitter
                 var fn = Function(ps, af.Block, af.ExpressionBody, type != null && !type.ReturnsVoid, null, names);
                 return _instance && UsesThis(af) ? "(" + fn + ").bind(this)" : fn;
             case ImplicitArrayCreationExpressionSyntax ia: return "[" + string.Join(", ", ia.Initializer.Expressions.Select(Expr)) + "]";
-            case ArrayCreationExpressionSyntax ac when ac.Initializer != null: return "[" + string.Join(", ", ac.Initializer.Expressions.Select(Expr)) + "]";
             default: throw new UnsupportedException(e, "expression");
         }
     }
