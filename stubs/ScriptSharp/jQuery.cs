@@ -46,7 +46,6 @@ namespace jQueryApi {
         public extern jQueryObject Empty();
         public extern jQueryObject Remove();
         public extern jQueryObject Hide();
-        public extern jQueryObject Show();
         public extern jQueryObject Focus();
         public extern jQueryObject Click();
         public extern jQueryObject Click(jQueryEventHandler handler);
@@ -57,7 +56,6 @@ namespace jQueryApi {
         public extern jQueryObject Unbind(string eventName);
     }
     public sealed class jQueryPosition {
-        public extern int Left { get; }
         public extern int Top { get; }
     }
     public class jQueryEvent {

@@ -14,7 +14,6 @@ namespace System.Serialization {
     [Runtime.CompilerServices.ScriptName("JSON")]
     public static class Json {
         public static extern string Stringify(object o);
-        public static extern object Parse(string json);
     }
 }
 namespace System.Collections.Generic {
@@ -66,7 +65,6 @@ namespace System {
     public abstract class Array { }
     public abstract class Delegate { }
     public abstract class MulticastDelegate : Delegate { }
-    public interface IDisposable { void Dispose(); }
     public delegate void Action();
     public delegate void Action<T>(T a);
     public delegate void Action<T1, T2>(T1 a, T2 b);
@@ -122,8 +120,6 @@ namespace System {
     }
     public static class Math {
         public static extern int Round(double n);
-        public static extern int Floor(double n);
-        public static extern double Random();
     }
 }
 namespace System.Reflection {
