@@ -27,6 +27,7 @@ test('a dropped PNG file is read, fitted to 800 x 800 and stored', async () => {
   const r = await drop({ png: [1600, 600] });
   assert.deepStrictEqual([r.size, r.selectTo, r.error], [[800, 300], '#Drop', '']);
   stored = t.site.url + r.src.slice(1);
+  assert.strictEqual(await t.page.evaluate(() => jQuery('#Drop').identifier()), '#Drop:DIV');
 });
 
 test('a dropped image URL is fetched through file.getimg.php, fitted and stored', async () => {
@@ -58,7 +59,7 @@ test('GetDataUrlAw: a data URL passes through; a reply without a real image is a
   assert.deepStrictEqual(r, ['data:image/png;base64,QQ==', 'Ajax Load Error']);
 });
 
-test('TrimImageAw keeps the aspect ratio, checks only the longer side, falls back to 856 x 2048 on zero', async () => {
+test('TrimImageAw keeps the aspect ratio, keeps each side within its limit, falls back to 856 x 2048 on zero', async () => {
   const sizes = await t.page.evaluate(async () => {
     async function trim(w, h, maxWidth, maxHeight, type) {
       const c = document.createElement('canvas');
@@ -76,7 +77,7 @@ test('TrimImageAw keeps the aspect ratio, checks only the longer side, falls bac
     return [await trim(1712, 600, 856, 2048, 'image/jpeg'), await trim(300, 900, 100, 300, null),
       await trim(500, 500, 200, 400, null), await trim(3000, 2500, 0, 0, null), await trim(100, 2100, 0, 0, null)];
   });
-  assert.deepStrictEqual(sizes, [['image/jpeg', 856, 300], ['image/png;', 100, 300], ['image/png;', 400, 400],
+  assert.deepStrictEqual(sizes, [['image/jpeg', 856, 300], ['image/png;', 100, 300], ['image/png;', 200, 200],
     ['image/png;', 856, 713], ['image/png;', 98, 2048]]);
 });
 

@@ -9,19 +9,17 @@ namespace ZendeNex
 {
     public class DropFileManager
     {
-        private int _uploadCnt = 0;
-
         // http://stackoverflow.com/questions/13403783/upload-files-form-builder-with-file-api
         public void ReadLocalFilesAw(Await awp, List<LocalFile> files, Action<LocalFile, string> fn) {
             // The counter is shared by every file in this call, so awp completes only after the
-            // last reader's onloadend; a second call on the same manager before the first ends
-            // resets the count.
-            _uploadCnt = files.Count;
+            // last reader's onloadend; an empty list completes it at once.
+            int uploadCnt = files.Count;
+            if (uploadCnt == 0) awp.Done();
             foreach (var ifile in files) {
-                UploadOneAw(awp, ifile, fn);
+                UploadOneAw(awp, ifile, fn, delegate() { if (--uploadCnt <= 0) awp.Done(); });
             }
         }
-        private void UploadOneAw(Await awp, LocalFile file, Action<LocalFile, string> fn) {
+        private void UploadOneAw(Await awp, LocalFile file, Action<LocalFile, string> fn, Action loaded) {
             var reader = (LocalReader)Script.Literal("new FileReader()");
             // The codes map the FileReader error codes to messages; any other code leaves emess
             // empty but still throws.
@@ -53,8 +51,7 @@ namespace ZendeNex
             // and the counter still drops.
             reader.onloadend = delegate(LReaderEvent e) {
                 if (fn != null) fn(file, (string)Script.Literal("{0}.result", e.target));
-                // With an empty list no reader starts and awp is never completed.
-                if (--_uploadCnt <= 0) awp.Done();
+                loaded();
             };
             reader.readAsDataURL(file);
         }

@@ -105,8 +105,8 @@ namespace ZendeNex
         }
 
         /// <summary>
-        /// Zero sizes fall back to MaxWidth 856 and MaxHeight 2048. Only the longer side is checked
-        /// against its limit, keeping aspect ratio: 1712x600 becomes 856x300.
+        /// Zero sizes fall back to MaxWidth 856 and MaxHeight 2048. Each side is kept within its limit,
+        /// keeping aspect ratio: 1712x600 becomes 856x300.
         /// </summary>
         public static void TrimImageAw(Await awp, jQueryObject imgEl, int maxWidth, int maxHeight, string type, string bgColor) {
 
@@ -119,17 +119,13 @@ namespace ZendeNex
             int width = imgEl.GetWidth(),
               height = imgEl.GetHeight();
             Debug("--TrimImageAw {1}x{2} [{0}]", ImgShort(imgEl.GetAttribute("src")), width, height);
-            // Square images take the height branch.
-            if (width > height) {
-                if (width > maxWidth) {
-                    height = (int)Math.Round(height * maxWidth / width);
-                    width = maxWidth;
-                }
-            } else {
-                if (height > maxHeight) {
-                    width = (int)Math.Round(width * maxHeight / height);
-                    height = maxHeight;
-                }
+            if (width > maxWidth) {
+                height = (int)Math.Round(height * maxWidth / width);
+                width = maxWidth;
+            }
+            if (height > maxHeight) {
+                width = (int)Math.Round(width * maxHeight / height);
+                height = maxHeight;
             }
             // Resize
             canvas.width = (int)width;
