@@ -9,17 +9,12 @@
     return u && u.id ? { status: 'connected', authResponse: { userID: u.id } } : { status: 'unknown' };
   }
   window.FB = {
-    init: function () { },
     getLoginStatus: function (cb) { cb(status()); },
     login: function (cb, options) {
       var name = window.prompt('Facebook stand-in: log in as', 'Player');
       name = name ? String(name).replace(/^\s+|\s+$/g, '') : '';
       if (name) window.localStorage.setItem(KEY, JSON.stringify({ id: 'fb-' + name, name: name }));
       if (cb) cb(name ? status() : { status: 'unknown' });
-    },
-    logout: function (cb) {
-      window.localStorage.removeItem(KEY);
-      if (cb) cb({ status: 'unknown' });
     },
     api: function (path, cb) {
       var u = user();
