@@ -247,7 +247,7 @@ div.GridShareBtn input[type=checkbox] {
                 .AddDl(delegate(Await aw)
                 {
                     PnxThings.StoreThingAw(aw, fileName, Snsb.MasterId, ThingType.GridData, gd.shared, gd);
-                    Snsb.Ping("SaveGrid");
+                    Snsb.Ping(GridPingItems.SaveGrid);
                 })
                 .AddFn(Surface.SpinnerOff)
                 .Commit(awp);
@@ -282,7 +282,7 @@ div.GridShareBtn input[type=checkbox] {
                     .AddAw(PnxClipboard.RetrieveClipboardAw)
                     .AddDx(delegate(Await a)
                     {
-                        Storage.SetSession("MuroReeditInfo", gd);
+                        Storage.SetSession(NewGrid.MuroReeditKey, gd);
                         Window.Location.Href = "new-grid.html";
                     })
                     .Commit();
@@ -311,7 +311,7 @@ div.GridShareBtn input[type=checkbox] {
                     .AddDl(delegate(Await aw)
                     {
                         PnxThings.RemoveThingAw(aw, gd.fileName);
-                        Snsb.Ping("DeleteGrid", gd.name);
+                        Snsb.Ping(GridPingItems.DeleteGrid, gd.name);
                     })
                     .AddFn(Surface.SpinnerOff)
                     .AddDx(delegate(Await a)

@@ -62,7 +62,7 @@ namespace Grid
         
         private static void PopIt()
         {
-            Snsb.Ping("NewGrid");
+            Snsb.Ping(GridPingItems.NewGrid);
 
             jQuery.Select("#header-wrap, #nav-wrap, #main-wrap, #footer-wrap").Hide();
 
@@ -183,13 +183,13 @@ namespace Grid
                     po.Msg = "Name your grid<br><input type='text' id='NameYourGrid'>";
                     po.OkFn = delegate(jQueryEvent a)
                     {
-                        _name = ((jQueryObject)po.Pop.Element).Find("#NameYourGrid").GetValue().Trim();
+                        _name = po.Pop.Element.Find("#NameYourGrid").GetValue().Trim();
                     };
                     po.ModifyFn = delegate(PopOptions a)
                     {
                         Snsb.Defer(delegate
                         {
-                            ((jQueryObject)po.Pop.Element).Find("#NameYourGrid").Click().Focus();
+                            po.Pop.Element.Find("#NameYourGrid").Click().Focus();
                         }
                         );
                     };
@@ -201,7 +201,7 @@ namespace Grid
                 .AddDl(delegate(Await a)
                 {
                     MyGrids.SaveAw(a, _muroImageInstanceName, _name);
-                    Snsb.Ping("NameGrid", _name);
+                    Snsb.Ping(GridPingItems.NameGrid, _name);
                 })
                 .HandleDl("Ajax Load Error", delegate(Await a)
                 {

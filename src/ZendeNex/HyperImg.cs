@@ -53,7 +53,7 @@ namespace ZendeNex
             else return src.Shorten();
         }
         [AlternateSignature]
-        extern static public string TrimImageAw(Await awp, jQueryObject imgEl);
+        extern static public void TrimImageAw(Await awp, jQueryObject imgEl);
 
 
         [AlternateSignature]
@@ -128,8 +128,8 @@ namespace ZendeNex
                 height = maxHeight;
             }
             // Resize
-            canvas.width = (int)width;
-            canvas.height = (int)height;
+            canvas.width = width;
+            canvas.height = height;
             var ctx = canvas.getContext("2d");
             // Light fuel - to start fire
             Window.SetTimeout(delegate() {
