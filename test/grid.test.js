@@ -1,4 +1,4 @@
-// The Grid jobs in Chromium: new grid, re-edit, my grids, gallery, delete, share, Facebook share.
+// The Grid pages in Chromium: new grid, re-edit, my grids, gallery, delete, share, Facebook share.
 const test = require('node:test');
 const assert = require('node:assert');
 const { startSite } = require('./site');

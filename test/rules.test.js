@@ -1,4 +1,4 @@
-// The rules the jobs rest on: Await's chains, the grid image URL, SaveAw.
+// The rules the Grid pages rest on: Await's chains, the grid image URL, SaveAw.
 const test = require('node:test');
 const assert = require('node:assert');
 const t = require('./site').sitePage('/my-grids.html', 'Rita');

@@ -1,4 +1,4 @@
-using global::System;
+using System;
 using System.Serialization;
 using System.Runtime.CompilerServices;
 using jQueryApi;

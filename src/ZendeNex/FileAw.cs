@@ -44,7 +44,7 @@ namespace ZendeNex
                         break;
                 }
                 Inform.Error("Error reading local file: {0}", emess);
-                var ex = LocalExceptions.Error("Ajax Load Error", emess, "FileUploader.UploadOneAw");
+                var ex = LocalExceptions.Error("Ajax Load Error", emess, "DropFileManager.UploadOneAw");
                 awp.ThrowEx(ex);
             };
             // onloadend fires after an error as well as after success, so fn may get a null result
